@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.DependencyInjection;
+using Volo.Abp.Domain.Repositories;
+using Volo.Abp.PermissionManagement;
+
+namespace Weltenex.Saas.UserNotifications
+{
+    [Authorize]
+    public class UserNotificationAppService : SaasAppService, IUserNotificationAppService, ITransientDependency
+    {
+        protected IRepository<UserNotifyItem, Guid> _repository => LazyServiceProvider.LazyGetRequiredService<IRepository<UserNotifyItem, Guid>>();
+
+
+        protected IUserNotificationManager _userNotificationManager => LazyServiceProvider.LazyGetRequiredService<IUserNotificationManager>();
+
+        /// <summary>
+        /// 测试
+        /// </summary>
+        /// <param name="targetUserId"></param>
+        /// <param name="targetTenantId"></param>
+        public virtual async Task SentNotificationAsync(Guid targetUserId, Guid? targetTenantId)
+        {
+            AuditNotificationMsg mssage = new AuditNotificationMsg
+            {
+                BillNo = DateTime.Now.ToString("yyyyMMddhhmmss"),
+                BillName = "tester_order",
+                Salesman = "tester"
+            };
+
+            SendUserNotificationDo notification = new SendUserNotificationDo(targetUserId, targetTenantId, mssage,
+                "send","Test", "testerwechat_test", "pages/index/messageJump?id={{Id}}");
+
+            _userNotificationManager.SendUserNotificationAsync(notification);
+        }
+
+        /// <summary>
+        /// 通知分页查询
+        /// </summary>
+        public virtual async Task<PagedResultDto<UserNotifyItemDto>> GetPagedAsync(UserNotificationGetPagedRequestDto input)
+        {
+            var count = await _repository.CountAsync();
+            var datas = await _repository.GetPagedListAsync(input.SkipCount, input.MaxResultCount, input.Sorting);
+            return  new PagedResultDto<UserNotifyItemDto>(count, ObjectMapper.Map<List<UserNotifyItem>, List<UserNotifyItemDto>>(datas));
+        }
+
+
+    }
+}
