@@ -6,7 +6,6 @@ using Volo.Abp;
 using Volo.Abp.Account;
 using Volo.Abp.Data;
 using Volo.Abp.DependencyInjection;
-using Volo.Abp.EventBus.Local;
 using Volo.Abp.Identity;
 using Volo.Abp.Identity.Settings;
 using Volo.Abp.ObjectExtending;

@@ -1,0 +1,8 @@
+using Volo.Abp.Identity;
+
+namespace Weltenex.Saas
+{
+    public interface IMireRoIdentityRoleAppService : IIdentityRoleAppService
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+using Volo.Abp.Application.Dtos;
+using Volo.Abp.Identity;
+
+namespace Weltenex.Saas.Identity
+{
+    public interface IMireRoIdentityUserAppService : IIdentityUserAppService
+    {
+        Task<PagedResultDto<IdentityUserDto>> GetPagedAsync(WeltenexGetIdentityUsersInputDto input);
+    }
+}

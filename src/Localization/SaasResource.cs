@@ -1,0 +1,5 @@
+namespace Weltenex.Saas.Localization;
+
+public class SaasResource
+{
+}
