@@ -143,24 +143,20 @@ namespace Volo.Abp.MultiTenancy
     {
         Guid? Id { get; }
 
-        string Name { get; }
-
         IDisposable Change(Guid? id, string name = null);
     }
 
     public class CurrentTenant : ICurrentTenant, ISingletonDependency
     {
-        private readonly AsyncLocal<(Guid? Id, string Name)> _current = new();
+        private readonly AsyncLocal<Guid?> _id = new();
 
-        public Guid? Id => _current.Value.Id;
-
-        public string Name => _current.Value.Name;
+        public Guid? Id => _id.Value;
 
         public IDisposable Change(Guid? id, string name = null)
         {
-            var parent = _current.Value;
-            _current.Value = (id, name);
-            return new DisposeAction(() => _current.Value = parent);
+            var parent = _id.Value;
+            _id.Value = id;
+            return new DisposeAction(() => _id.Value = parent);
         }
     }
 

@@ -64,8 +64,6 @@ namespace Volo.Abp.Identity
 
     public class IdentityUserDto : ExtensibleEntityDto<Guid>
     {
-        public Guid? TenantId { get; set; }
-
         public string UserName { get; set; }
 
         public string Email { get; set; }
@@ -77,10 +75,6 @@ namespace Volo.Abp.Identity
         public string PhoneNumber { get; set; }
 
         public bool IsActive { get; set; }
-
-        public DateTimeOffset? LockoutEnd { get; set; }
-
-        public string ConcurrencyStamp { get; set; }
     }
 
     public class IdentityRoleDto : ExtensibleEntityDto<Guid>
@@ -90,8 +84,6 @@ namespace Volo.Abp.Identity
         public bool IsDefault { get; set; }
 
         public bool IsPublic { get; set; }
-
-        public string ConcurrencyStamp { get; set; }
     }
 
     public class IdentityUserUpdateDto : ExtensibleObject
@@ -163,10 +155,10 @@ namespace Volo.Abp.Identity
         {
         }
 
-        public async Task<long> GetCountAsync(string filter = null, Guid? roleId = null, Guid? organizationUnitId = null, string userName = null, string phoneNumber = null, string emailAddress = null, string name = null, string surname = null, bool? isLockedOut = null, bool? notActive = null, bool? emailConfirmed = null, bool? isExternal = null) =>
+        public async Task<long> GetCountAsync(string filter, Guid? roleId, Guid? organizationUnitId, string userName, string phoneNumber, string emailAddress, string name, string surname, bool? isLockedOut, bool? notActive, bool? emailConfirmed, bool? isExternal) =>
             (await FilterAsync(filter, roleId, userName, phoneNumber, emailAddress, name, surname, isLockedOut, notActive, isExternal)).LongCount();
 
-        public async Task<List<IdentityUser>> GetListAsync(string sorting = null, int maxResultCount = int.MaxValue, int skipCount = 0, string filter = null, bool includeDetails = false, Guid? roleId = null, Guid? organizationUnitId = null, string userName = null, string phoneNumber = null, string emailAddress = null, string name = null, string surname = null, bool? isLockedOut = null, bool? notActive = null, bool? emailConfirmed = null, bool? isExternal = null) =>
+        public async Task<List<IdentityUser>> GetListAsync(string sorting, int maxResultCount, int skipCount, string filter, bool includeDetails, Guid? roleId, Guid? organizationUnitId, string userName, string phoneNumber, string emailAddress, string name, string surname, bool? isLockedOut, bool? notActive, bool? emailConfirmed, bool? isExternal) =>
             (await FilterAsync(filter, roleId, userName, phoneNumber, emailAddress, name, surname, isLockedOut, notActive, isExternal))
                 .OrderBy(sorting.IsNullOrWhiteSpace() ? nameof(IdentityUser.UserName) : sorting).PageBy(skipCount, maxResultCount).ToList();
 

@@ -13,9 +13,6 @@ namespace Weltenex.Saas.TenantOssFiles
 
         public string Partition { get; set; }
 
-        /// <summary>
-        /// Above 0 the public-read bucket, else the private one.
-        /// </summary>
         public int PartitionType { get; set; }
 
         public DateTime PolicyExpireDate { get; set; }

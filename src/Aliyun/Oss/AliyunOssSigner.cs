@@ -22,9 +22,6 @@ namespace Saas.Aliyun.Oss
             _configuration = configuration;
         }
 
-        /// <summary>
-        /// Above 0 the public-read bucket, else the private one.
-        /// </summary>
         public string GetBucket(int ossBucketType)
         {
             return _configuration[ossBucketType > 0 ? "Oss:PublicBucket" : "Oss:PrivateBucket"];
