@@ -1,5 +1,6 @@
 // Stand-in for ABP's identity, account, permission, feature and setting modules (Volo.Abp.Identity, Volo.Abp.Account, ...): users, roles and linked users in memory.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Dynamic.Core;
@@ -403,6 +404,7 @@ namespace Volo.Abp.Identity
 
     public class IdentityLinkUserManager : ITransientDependency
     {
+        private static readonly ConcurrentDictionary<string, (Guid, Guid?, string)> Tokens = new();
         private readonly IRepository<IdentityLinkUser, Guid> _repository;
 
         public IdentityLinkUserManager(IRepository<IdentityLinkUser, Guid> repository)
@@ -436,8 +438,15 @@ namespace Volo.Abp.Identity
             }
         }
 
-        public Task<string> GenerateLinkTokenAsync(IdentityLinkUserInfo targetLinkUser, string tokenPurpose) =>
-            Task.FromResult(Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)));
+        public Task<string> GenerateLinkTokenAsync(IdentityLinkUserInfo targetLinkUser, string tokenPurpose)
+        {
+            var token = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
+            Tokens[token] = (targetLinkUser.UserId, targetLinkUser.TenantId, tokenPurpose);
+            return Task.FromResult(token);
+        }
+
+        public Task<bool> VerifyLinkTokenAsync(IdentityLinkUserInfo targetLinkUser, string token, string tokenPurpose) =>
+            Task.FromResult(token != null && Tokens.TryGetValue(token, out var owner) && owner == (targetLinkUser.UserId, targetLinkUser.TenantId, tokenPurpose));
 
         private async Task<List<IdentityLinkUser>> FindLinksAsync(IdentityLinkUserInfo a, IdentityLinkUserInfo b) =>
             (await _repository.GetQueryableAsync()).Where(l => Has(l, a) && Has(l, b)).ToList();

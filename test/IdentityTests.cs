@@ -116,16 +116,19 @@ namespace Weltenex.Saas.Tests
             var target = Guid.NewGuid();
             var service = Get<WeltenexLinkUserAppService>();
             using var tenant = InTenant(tenantId);
+            string token;
+            using (SignIn(target))
+            {
+                token = await service.LinkTokenAsync("Link");
+                Assert.NotEqual(token, await service.LinkTokenAsync("Link"));
+            }
             using var signedIn = SignIn(user);
 
-            await service.LinkUserAsync(target, tenantId);
-            await service.LinkUserAsync(target, tenantId);
+            await Assert.ThrowsAsync<UserFriendlyException>(async () => await service.LinkUserAsync(target, tenantId, await service.LinkTokenAsync("Link"), "Link"));
+            await service.LinkUserAsync(target, tenantId, token, "Link");
+            await service.LinkUserAsync(target, tenantId, token, "Link");
             var link = Assert.Single(await service.GetLinkUsersAsync());
             Assert.Equal((user, target, tenantId), (link.SourceUserId, link.TargetUserId, link.TargetTenantId));
-
-            var token = await service.LinkTokenAsync(target, tenantId, "Link");
-            Assert.False(string.IsNullOrEmpty(token));
-            Assert.NotEqual(token, await service.LinkTokenAsync(target, tenantId, "Link"));
 
             await service.UnLinkUserAsync(target, tenantId);
             Assert.Empty(await service.GetLinkUsersAsync());

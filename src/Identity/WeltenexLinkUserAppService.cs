@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
+using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Identity;
 
@@ -23,8 +24,10 @@ namespace Weltenex.Saas.Identity
         /// <summary>
         /// 关联用户
         /// </summary>
-        public virtual async Task LinkUserAsync(Guid userId, Guid tenantId)
+        public virtual async Task LinkUserAsync(Guid userId, Guid tenantId, string token, string tokenPurpose)
         {
+            if (!await _identityLinkUserManager.VerifyLinkTokenAsync(new IdentityLinkUserInfo(userId, tenantId), token, tokenPurpose))
+                throw new UserFriendlyException("关联令牌无效！");
             await _identityLinkUserManager.LinkAsync(new IdentityLinkUserInfo(CurrentUser.Id!.Value, CurrentTenant.Id), new IdentityLinkUserInfo(userId, tenantId));
         }
 
@@ -39,9 +42,9 @@ namespace Weltenex.Saas.Identity
         /// <summary>
         /// 生成令牌
         /// </summary>
-        public virtual async Task<string> LinkTokenAsync(Guid userId, Guid tenantId, string tokenPurpose)
+        public virtual async Task<string> LinkTokenAsync(string tokenPurpose)
         {
-            return await _identityLinkUserManager.GenerateLinkTokenAsync(new IdentityLinkUserInfo(userId, tenantId), tokenPurpose);
+            return await _identityLinkUserManager.GenerateLinkTokenAsync(new IdentityLinkUserInfo(CurrentUser.Id!.Value, CurrentTenant.Id), tokenPurpose);
         }
 
     }
