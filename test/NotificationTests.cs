@@ -24,6 +24,8 @@ namespace Weltenex.Saas.Tests
 
             using (InTenant(tenantId))
             {
+                Assert.Empty((await service.GetPagedAsync(new UserNotificationGetPagedRequestDto())).Items);
+                using var signedIn = SignIn(userId);
                 var item = Assert.Single((await service.GetPagedAsync(new UserNotificationGetPagedRequestDto())).Items);
                 Assert.Equal((userId, $"pages/index/messageJump?id={item.Id}", "testerwechat_test"), (item.UserId, item.MiniProgramPage, item.WechatTemplateId));
                 Assert.Contains("\"BillName\":\"tester_order\"", item.Message);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Dynamic.Core;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Volo.Abp.Application.Dtos;
@@ -27,7 +28,7 @@ namespace Weltenex.Saas.UserNotifications
         {
             AuditNotificationMsg mssage = new AuditNotificationMsg
             {
-                BillNo = DateTime.Now.ToString("yyyyMMddhhmmss"),
+                BillNo = DateTime.Now.ToString("yyyyMMddHHmmss"),
                 BillName = "tester_order",
                 Salesman = "tester"
             };
@@ -35,7 +36,7 @@ namespace Weltenex.Saas.UserNotifications
             SendUserNotificationDo notification = new SendUserNotificationDo(targetUserId, targetTenantId, mssage,
                 "send","Test", "testerwechat_test", "pages/index/messageJump?id={{Id}}");
 
-            _userNotificationManager.SendUserNotificationAsync(notification);
+            await _userNotificationManager.SendUserNotificationAsync(notification);
         }
 
         /// <summary>
@@ -43,8 +44,9 @@ namespace Weltenex.Saas.UserNotifications
         /// </summary>
         public virtual async Task<PagedResultDto<UserNotifyItemDto>> GetPagedAsync(UserNotificationGetPagedRequestDto input)
         {
-            var count = await _repository.CountAsync();
-            var datas = await _repository.GetPagedListAsync(input.SkipCount, input.MaxResultCount, input.Sorting);
+            var query = (await _repository.GetQueryableAsync()).Where(x => x.UserId == CurrentUser.Id);
+            var count = query.LongCount();
+            var datas = (input.Sorting.IsNullOrWhiteSpace() ? query : query.OrderBy(input.Sorting)).PageBy(input.SkipCount, input.MaxResultCount).ToList();
             return  new PagedResultDto<UserNotifyItemDto>(count, ObjectMapper.Map<List<UserNotifyItem>, List<UserNotifyItemDto>>(datas));
         }
 
