@@ -61,9 +61,9 @@ namespace Weltenex.Saas
             if (!string.IsNullOrWhiteSpace(input.DbConnectionString))
                 tenant.SetDefaultConnectionString(input.DbConnectionString);
             var dataConnection = _configuration.GetConnectionString("Data");
-            // The "Data" connection is always set here, even when configuration returns null or
-            // empty, unlike SetDefaultConnection, which skips a blank value.
-            tenant.SetConnectionString("Data", dataConnection);
+            // As in SetDefaultConnection, a blank "Data" connection is not set.
+            if (!string.IsNullOrWhiteSpace(dataConnection))
+                tenant.SetConnectionString("Data", dataConnection);
 
 
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Configuration;
 using Weltenex.Saas.Identity;
 using Weltenex.Saas.TenantManagement;
 using Volo.Abp;
@@ -65,7 +66,19 @@ namespace Weltenex.Saas.Tests
             await AssertMigratedAndSeededAsync(id, connectionString);
 
             var ownConnectionString = $"Data Source={DbFolder}/own_{name}.db";
-            var ownId = (await service.CreateAsync(new MireRoTenantCreateDto { Name = NewName(), DbConnectionString = ownConnectionString })).Id;
+            var configuration = Get<IConfiguration>();
+            var data = configuration["ConnectionStrings:Data"];
+            configuration["ConnectionStrings:Data"] = null;
+            Guid ownId;
+            try
+            {
+                ownId = (await service.CreateAsync(new MireRoTenantCreateDto { Name = NewName(), DbConnectionString = ownConnectionString })).Id;
+            }
+            finally
+            {
+                configuration["ConnectionStrings:Data"] = data;
+            }
+            Assert.DoesNotContain("Data", (await Get<ITenantRepository>().GetAsync(ownId)).ConnectionStrings.Keys);
             Assert.Equal(ownConnectionString, await service.GetDefaultConnectionStringAsync(ownId));
             await AssertMigratedAndSeededAsync(ownId, ownConnectionString);
 
