@@ -1,9 +1,11 @@
 using Weltenex.Saas.BackgroundJobs.Hangfire;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
 using Volo.Abp.BackgroundJobs;
 
 namespace Weltenex.Saas.BackgroundJobs
 {
+    [Authorize]
     public class BackgroundJobTestAppService : SaasAppService
     {
         protected readonly IHangfireTenantBackgroundJobManager _hangfireTenantBackgroundJobManager;
