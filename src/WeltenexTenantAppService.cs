@@ -48,15 +48,15 @@ namespace Weltenex.Saas
         public virtual async Task<WeltenexTenantDto> GetAsync(EntityDto<Guid> input)
         {
 
-            var model = await this.TenantRepository.GetAsync(input.Id);
-            var oModel = ObjectMapper.Map<Tenant, WeltenexTenantDto>(model);
+            var tenant = await this.TenantRepository.GetAsync(input.Id);
+            var dto = ObjectMapper.Map<Tenant, WeltenexTenantDto>(tenant);
 
 
             // TenancyName is stored on the tenant entity, so it is copied over by hand after the
             // map.
-            oModel.TenancyName = model.GetTenancyName();
+            dto.TenancyName = tenant.GetTenancyName();
 
-            return oModel;
+            return dto;
         }
 
 
@@ -118,9 +118,9 @@ namespace Weltenex.Saas
 
             // The display name is set only for the extended DTO and only when it is not blank.
             // Otherwise it stays unset.
-            if (input is WeltenexTenantCreateDto && !string.IsNullOrWhiteSpace((input as WeltenexTenantCreateDto).TenancyName))
+            if (input is WeltenexTenantCreateDto createDto && !string.IsNullOrWhiteSpace(createDto.TenancyName))
             {
-                tenant.SetTenancyName((input as WeltenexTenantCreateDto).TenancyName);
+                tenant.SetTenancyName(createDto.TenancyName);
             }
 
             await TenantRepository.InsertAsync(tenant);
@@ -214,9 +214,9 @@ namespace Weltenex.Saas
             input.MapExtraPropertiesTo(tenant);
 
             // A blank TenancyName leaves the stored value in place; it never clears it.
-            if (input is WeltenexTenantUpdateDto && !string.IsNullOrWhiteSpace((input as WeltenexTenantUpdateDto).TenancyName))
+            if (input is WeltenexTenantUpdateDto updateDto && !string.IsNullOrWhiteSpace(updateDto.TenancyName))
             {
-                tenant.SetTenancyName((input as WeltenexTenantUpdateDto).TenancyName);
+                tenant.SetTenancyName(updateDto.TenancyName);
             }
             await TenantRepository.UpdateAsync(tenant);
 
