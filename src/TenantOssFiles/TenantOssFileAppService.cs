@@ -119,7 +119,7 @@ namespace Weltenex.Saas.TenantOssFiles
                 };
                 await _tenantOssFileManager.CreateDicAsync(entityDo);
 
-                return ObjectMapper.Map<TenantOssFileDo, TenantFileDto>(entityDo); ;
+                return ObjectMapper.Map<TenantOssFileDo, TenantFileDto>(entityDo);
             }
         }
 
