@@ -53,7 +53,7 @@ namespace Weltenex.Saas
             // Paging comes from MaxResultCount and SkipCount; for example, Skip 20 and Max 10
             // returns rows 21 to 30 while the count still covers every match. Details are not
             // loaded, so role and other navigation data are absent from the mapped DTOs.
-            var identityUser = await UserRepository.GetListAsync(input.Sorting,
+            var identityUsers = await UserRepository.GetListAsync(input.Sorting,
                 input.MaxResultCount,
                 input.SkipCount,
                 input.Filter,
@@ -71,7 +71,7 @@ namespace Weltenex.Saas
                 isExternal: input.IsExternal
                 ).ConfigureAwait(false);
             // The total is the filtered count, not the length of the returned page.
-            return new PagedResultDto<IdentityUserDto>(count, ObjectMapper.Map<List<IdentityUser>, List<IdentityUserDto>>(identityUser));
+            return new PagedResultDto<IdentityUserDto>(count, ObjectMapper.Map<List<IdentityUser>, List<IdentityUserDto>>(identityUsers));
 
         }
 

@@ -210,7 +210,7 @@ namespace Weltenex.Saas
         }
 
         /// <summary>
-        /// 禁止abp权限设置接口 以采用框架自身租户权限系统TenantManagement GetAsyn
+        /// 禁止abp权限设置接口 以采用框架自身租户权限系统TenantManagement GetAsync
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>

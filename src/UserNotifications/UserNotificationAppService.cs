@@ -26,14 +26,14 @@ namespace Weltenex.Saas.UserNotifications
         /// <param name="targetTenantId"></param>
         public virtual async Task SentNotificationAsync(Guid targetUserId, Guid? targetTenantId)
         {
-            AuditNotificationMsg mssage = new AuditNotificationMsg
+            AuditNotificationMsg message = new AuditNotificationMsg
             {
                 BillNo = DateTime.Now.ToString("yyyyMMddHHmmss"),
                 BillName = "tester_order",
                 Salesman = "tester"
             };
 
-            SendUserNotificationDo notification = new SendUserNotificationDo(targetUserId, targetTenantId, mssage,
+            SendUserNotificationDo notification = new SendUserNotificationDo(targetUserId, targetTenantId, message,
                 "send","Test", "testerwechat_test", "pages/index/messageJump?id={{Id}}");
 
             await _userNotificationManager.SendUserNotificationAsync(notification);
