@@ -46,8 +46,8 @@ namespace Weltenex.Saas.UserNotifications
         {
             var query = (await _repository.GetQueryableAsync()).Where(x => x.UserId == CurrentUser.Id);
             var count = query.LongCount();
-            var datas = (input.Sorting.IsNullOrWhiteSpace() ? query : query.OrderBy(input.Sorting)).PageBy(input.SkipCount, input.MaxResultCount).ToList();
-            return  new PagedResultDto<UserNotifyItemDto>(count, ObjectMapper.Map<List<UserNotifyItem>, List<UserNotifyItemDto>>(datas));
+            var items = (input.Sorting.IsNullOrWhiteSpace() ? query : query.OrderBy(input.Sorting)).PageBy(input.SkipCount, input.MaxResultCount).ToList();
+            return  new PagedResultDto<UserNotifyItemDto>(count, ObjectMapper.Map<List<UserNotifyItem>, List<UserNotifyItemDto>>(items));
         }
 
 

@@ -46,9 +46,9 @@ namespace Weltenex.Saas.Weltenex.Saas.PlatformUserTenants
         {
             if (CurrentTenant.Id != null) throw new UserFriendlyException("账户异常,请重新登录");
 
-            var query = await _dapperRepository.GetTenantsOfUserIdAsync((Guid)CurrentUser.Id);
+            var userTenants = await _dapperRepository.GetTenantsOfUserIdAsync((Guid)CurrentUser.Id);
 
-            var result = ObjectMapper.Map<List<PlatformUserTenant>, List<PlatformUserTenantDto>>(query);
+            var result = ObjectMapper.Map<List<PlatformUserTenant>, List<PlatformUserTenantDto>>(userTenants);
 
             foreach(var item in result)
             {
